@@ -1,0 +1,11 @@
+namespace PriraTor.Connectors.Ftp.Types
+{
+    /// <summary>
+    /// Chooses the transfer mode: active or passive.
+    /// </summary>
+    internal enum ConnectionTypes
+    {
+        Active,
+        Passive
+    }
+}
