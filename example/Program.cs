@@ -27,7 +27,11 @@ namespace PriraTor.Connectors.Ftp.Example
 				return 2;
 			}
 
-			var values = args.Skip(2).Select(arg => arg.Split(new[] { '=' }, 2)).ToDictionary(pair => pair[0], pair => pair.Length > 1 ? pair[1] : "");
+			var values = new Dictionary<string, string>();
+			foreach (var pair in args.Skip(2).Select(arg => arg.Split(new[] { '=' }, 2)))
+			{
+				values[pair[0]] = pair.Length > 1 ? pair[1] : "";
+			}
 			var context = new ConsoleContext();
 			var registry = new ConnectorActions();
 			var connection_settings = new Settings();

@@ -481,7 +481,7 @@ namespace PriraTor.Connectors.Ftp.Library
             var remote_name = remote_path.Substring(remote_path.LastIndexOf('/') + 1);
             var remote_folder_path = remote_path.Substring(0, remote_path.LastIndexOf('/'));
 
-            if (! SetCurrentDirectory(remote_folder_path, out var error_message))
+            if (! SetCurrentDirectory(FtpPath.GetFullPath(remote_folder_path), out var error_message))
             {
                 throw new Exception(error_message);
             }
@@ -598,6 +598,7 @@ namespace PriraTor.Connectors.Ftp.Library
             {
                 _logger.LogException(LogLevel.Error, exception);
                 error_message = exception.Message;
+                success = false;
             }
 
             return success;

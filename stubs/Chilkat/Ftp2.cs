@@ -75,13 +75,23 @@ namespace Chilkat
 			}
 			catch (Exception e)
 			{
-				var socket = (e as SocketException) ?? (e.InnerException as SocketException);
-				if (e is FtpAuthenticationException) ConnectFailReason = 301;
-				else if (e is AuthenticationException) ConnectFailReason = 103;
-				else if (e is TimeoutException || socket?.SocketErrorCode == SocketError.TimedOut) ConnectFailReason = 6;
-				else if (socket?.SocketErrorCode == SocketError.HostNotFound || socket?.SocketErrorCode == SocketError.TryAgain || socket?.SocketErrorCode == SocketError.NoData) ConnectFailReason = 2;
-				else if (socket != null) ConnectFailReason = 7;
-				else ConnectFailReason = 5;
+				ConnectFailReason = e is FtpAuthenticationException ? 301 : e is AuthenticationException ? 103 : e is TimeoutException ? 6 : 5;
+				if (ConnectFailReason == 5 || ConnectFailReason == 6)
+				{
+					// FluentFTP does not keep the socket's reason, so a plain connection tells it.
+					try
+					{
+						using (var tcp = new TcpClient())
+						{
+							ConnectFailReason = tcp.ConnectAsync(Hostname, Port).Wait(ConnectTimeout * 1000) ? 5 : 6;
+						}
+					}
+					catch (Exception probe) when (probe.GetBaseException() is SocketException socket)
+					{
+						var lookup_failed = socket.SocketErrorCode == SocketError.HostNotFound || socket.SocketErrorCode == SocketError.TryAgain || socket.SocketErrorCode == SocketError.NoData;
+						ConnectFailReason = lookup_failed ? 2 : socket.SocketErrorCode == SocketError.TimedOut ? 6 : 7;
+					}
+				}
 				Disconnect();
 				return Fail(e);
 			}

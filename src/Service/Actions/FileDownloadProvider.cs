@@ -75,6 +75,9 @@ namespace PriraTor.Connectors.Ftp.Service.Actions
 
                         if (success)
                         {
+                            // The download leaves the stream at its end; the caller reads it from the start.
+                            file_stream.Position = 0;
+
                             return new Download.GetContentStreamResult()
                             {
                                 Status = StatusCodes.StatusCode_Success,
