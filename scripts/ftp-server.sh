@@ -52,6 +52,7 @@ allow_anon_ssl=NO
 force_local_data_ssl=NO
 force_local_logins_ssl=NO
 require_ssl_reuse=NO
+strict_ssl_read_eof=NO
 ssl_ciphers=HIGH
 rsa_cert_file=$STATE/cert.pem
 rsa_private_key_file=$STATE/key.pem

@@ -224,8 +224,13 @@ namespace PriraTor.Connectors.Ftp.Tests
 			var settings = Define(s => action.SettingDefinitions(_context, s));
 			settings["ImportFolder"].Value = folder;
 
+			var output = _actions.Create<IRoutingOutputDocument>();
+			var output_settings = Define(s => output.SettingDefinitions(_context, s));
+			output_settings["TargetFolder"].Value = folder;
+
 			Assert.Equal(ActionResult.Success, action.ImportDocuments(_context, connection, settings, None, None, _target, out _, null));
-			Assert.Equal("a.txt", File.ReadAllText(Path.Combine(_target, "a.txt")));
+			Assert.Equal(ActionResult.Success, output.OutputDocument(_context, connection, output_settings, Path.Combine(_target, "a.txt"), null, null));
+			Assert.Equal("a.txt", File.ReadAllText(Server.Local(folder + "/a.txt")));
 		}
 
 		[Fact]
