@@ -2,7 +2,6 @@
 // FtpSession uses, handing the FTP work on to FluentFTP. Remote names may be relative to the
 // current remote directory, as with the component it replaces.
 using System;
-using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Security.Authentication;
