@@ -139,7 +139,7 @@ namespace Chilkat
 
 		public long GetSize64(int index) => Item(index)?.Size ?? -1;
 
-		public DateTime GetLastModifiedTime(int index) => Item(index) == null ? DateTime.MinValue : GetLastModifiedTimeByName(Item(index).FullName);
+		public DateTime GetLastModifiedTime(int index) => Item(index) is FtpListItem item ? GetLastModifiedTimeByName(item.FullName) : DateTime.MinValue;
 
 		public void Dispose() => Disconnect();
 

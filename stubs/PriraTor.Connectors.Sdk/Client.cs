@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
+using System.Linq;
 using System.Windows.Forms;
 using PriraTor.Connectors.Sdk.Core;
 
@@ -137,11 +138,12 @@ namespace PriraTor.Connectors.Sdk.Client.Tools
 				form.Size = initial_size;
 			}
 
-			var bounds = (position_setting?.Value ?? "").Split(',');
-			if (bounds.Length == 4 && Array.TrueForAll(bounds, part => int.TryParse(part, NumberStyles.Integer, CultureInfo.InvariantCulture, out _)))
+			var bounds = (position_setting?.Value ?? "").Split(',')
+				.Select(part => int.TryParse(part, NumberStyles.Integer, CultureInfo.InvariantCulture, out var value) ? value : (int?)null).ToArray();
+			if (bounds.Length == 4 && bounds.All(value => value.HasValue))
 			{
 				form.StartPosition = FormStartPosition.Manual;
-				form.Bounds = new Rectangle(int.Parse(bounds[0], CultureInfo.InvariantCulture), int.Parse(bounds[1], CultureInfo.InvariantCulture), int.Parse(bounds[2], CultureInfo.InvariantCulture), int.Parse(bounds[3], CultureInfo.InvariantCulture));
+				form.Bounds = new Rectangle(bounds[0].Value, bounds[1].Value, bounds[2].Value, bounds[3].Value);
 			}
 			else
 			{
