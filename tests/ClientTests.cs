@@ -133,6 +133,8 @@ namespace PriraTor.Connectors.Ftp.Tests
 		public void ImportDocuments_ImportsMatchingFilesSkipsFreshOnesAndDeletesTheDeleteList()
 		{
 			var folder = Server.NewFolder("a.pdf", "b.PDF", "fresh.pdf!", "x.log", "keep.txt");
+			File.WriteAllText(Server.Local(folder + "/empty.pdf"), "");
+			File.SetLastWriteTime(Server.Local(folder + "/empty.pdf"), DateTime.Now.AddMinutes(-5));
 			var action = _actions.Create<IJobImportDocuments>();
 			var settings = Define(s => action.SettingDefinitions(_context, s));
 			settings["ImportFolder"].Value = folder;
@@ -140,7 +142,7 @@ namespace PriraTor.Connectors.Ftp.Tests
 			var result = action.ImportDocuments(_context, Connection(), settings, new[] { "*.pdf" }, new[] { "*.log" }, _target, out var path, null);
 
 			Assert.Equal(ActionResult.Success, result);
-			Assert.Equal(new[] { "a.pdf", "b.PDF" }, Directory.GetFiles(_target).Select(Path.GetFileName).OrderBy(n => n));
+			Assert.Equal(new[] { "a.pdf", "b.PDF", "empty.pdf" }, Directory.GetFiles(_target).Select(Path.GetFileName).OrderBy(n => n));
 			Assert.Equal(new[] { "fresh.pdf", "keep.txt" }, Server.List(folder));
 		}
 

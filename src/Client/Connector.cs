@@ -113,9 +113,9 @@ namespace PriraTor.Connectors.Ftp.Client
 			{
 				context.LogException(LogLevel.Warning, ex, false);
 
-				// If the check or the dispose throws, the old session is dropped without another
-				// dispose and a fresh one is built below.
-				_currentSession = null;
+				// If the check or the dispose throws, the old session is closed (errors logged) and
+				// a fresh one is built below.
+				CloseSession(context);
 			}
 
 			if (_currentSession == null)

@@ -88,17 +88,16 @@ namespace PriraTor.Connectors.Ftp.Forms
 				// at '/'.
 				folder_path = FtpPath.GetFullPath(folder_path);
 
-				Folder_TextBox.Text = folder_path;
-
 				_ftpSession.EnsureConnected();
 
 				_context.LogDebugMessage(LogLevel.Trace, $"Navigating to: {folder_path}");
 
 				var children = _ftpSession.GetFolderChildren(folder_path);
 
-				// The list is cleared only after the listing has returned, so a failed listing
-				// leaves the previous items in place.
+				// The list is cleared and the path shown only after the listing has returned, so a
+				// failed listing leaves the previous items and path in place.
 				FTP_ListView.Items.Clear();
+				Folder_TextBox.Text = folder_path;
 
 				foreach (var node in children)
 				{

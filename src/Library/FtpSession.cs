@@ -293,7 +293,7 @@ namespace PriraTor.Connectors.Ftp.Library
 
                 var remote_file_data = _ftpConnection.GetRemoteFileBinaryData(remote_filename);
 
-                if (remote_file_data == null || remote_file_data.Length == 0)
+                if (remote_file_data == null || (remote_file_data.Length == 0 && file_size != 0))
                 {
                     _logger.LogDebugMessage(LogLevel.Error, "Failed to download FTP file. Error = " + _ftpConnection.LastErrorText);
                     error_message = _ftpConnection.LastErrorText;
