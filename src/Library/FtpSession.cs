@@ -187,7 +187,7 @@ namespace PriraTor.Connectors.Ftp.Library
                 // allow the destination system to get notification of the file upload completion
                 var remote_filename = Path.GetFileName(source_file);
                 var remote_filepath = FtpPath.Combine(target_folder, remote_filename);
-                var tempExtension = Path.GetExtension(source_file);
+                var original_extension = Path.GetExtension(source_file);
 
                 if (use_temporary_extension)
                 {
@@ -216,7 +216,7 @@ namespace PriraTor.Connectors.Ftp.Library
                     OnUploadProgress(++progress, number_of_steps, "Renaming file on FTP server");
                     _logger.LogDebugMessage(LogLevel.Fine, "Renaming file on FTP server");
 
-                    var new_remote_filename = Path.ChangeExtension(remote_filename, tempExtension);
+                    var new_remote_filename = Path.ChangeExtension(remote_filename, original_extension);
 
                     success = AsyncUtil.DoWork(() => _ftpConnection.RenameRemoteFile(remote_filename, new_remote_filename));
                     
