@@ -289,11 +289,11 @@ namespace PriraTor.Connectors.Ftp.Forms
 		{
 			// Drops the last path segment, e.g. "/a/b" becomes "/a". Text with no '/' leaves the
 			// view unchanged.
-			int n = Folder_TextBox.Text.LastIndexOf('/');
-			if (n > -1)
+			int last_separator_index = Folder_TextBox.Text.LastIndexOf('/');
+			if (last_separator_index > -1)
 			{
-				string current_folder = Folder_TextBox.Text.Substring(0, n);
-				NavigateTo(current_folder);
+				string parent_folder = Folder_TextBox.Text.Substring(0, last_separator_index);
+				NavigateTo(parent_folder);
 			}
 		}
 
