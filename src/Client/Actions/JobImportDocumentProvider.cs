@@ -26,7 +26,7 @@ namespace PriraTor.Connectors.Ftp.Client.Actions
         /// This constant is declared but never read here. This action always lets the user pick a
         /// file.
         /// </summary>
-        private const string SELECT_FILE_PROPERT_ID = "SelectFileToImport";
+        private const string SELECT_FILE_PROPERTY_ID = "SelectFileToImport";
         /// <summary>
         /// This hidden text setting stores where the browse form was placed, so the form can reopen
         /// in the same position.

@@ -27,7 +27,7 @@ namespace PriraTor.Connectors.Ftp.Client.Actions
         /// <summary>
         /// When this checkbox is ticked, the user picks one file and the file limit is ignored.
         /// </summary>
-        private const string SELECT_FILE_PROPERT_ID = "SelectFileToImport";
+        private const string SELECT_FILE_PROPERTY_ID = "SelectFileToImport";
         /// <summary>
         /// This hidden setting stores where the browse and selection forms were placed.
         /// </summary>
@@ -78,7 +78,7 @@ namespace PriraTor.Connectors.Ftp.Client.Actions
  
             // The checkbox is unchecked by default, so a new action does a bulk import unless it
             // is changed.
-            import_documents_settings.AddCheckBoxSetting(SELECT_FILE_PROPERT_ID,
+            import_documents_settings.AddCheckBoxSetting(SELECT_FILE_PROPERTY_ID,
                                                          "Select file to download",
                                                          "Check this to prompt the user for the file to download from the specified folder",
                                                          "true",
@@ -171,7 +171,7 @@ namespace PriraTor.Connectors.Ftp.Client.Actions
 
                 // When this is checked, the user picks one file and the limit and the file lists
                 // are not used.
-                if (import_documents_settings[SELECT_FILE_PROPERT_ID].Checked) // Select file to download
+                if (import_documents_settings[SELECT_FILE_PROPERTY_ID].Checked) // Select file to download
                 {
                     // The setting is passed so the selection form can restore its position and
                     // save it again.
