@@ -55,15 +55,15 @@ namespace PriraTor.Connectors.Ftp.Service.Actions
 
                     string extension = Path.GetExtension(file_name);
 
-                    // The temp name keeps only the server file's extension. Its result also goes
-                    // back as FileName, after invalid characters are removed.
-                    string file_name_on_disk = FileSystemUtil.GenerateTempFilePath(Path.GetTempPath(), extension);
+                    // The temp file keeps only the server file's extension. The server file's own
+                    // name goes back as FileName, after invalid characters are removed.
+                    string temp_file_path = FileSystemUtil.GenerateTempFilePath(Path.GetTempPath(), extension);
 
-                    context.LogDebugMessage(LogLevel.Trace, $"Opening file stream '{file_name_on_disk}'");
+                    context.LogDebugMessage(LogLevel.Trace, $"Opening file stream '{temp_file_path}'");
 
                     // DeleteOnClose removes the temp file when the stream closes. On success the
                     // stream is handed to the caller, and disposing it is what cleans up the file.
-                    var file_stream = new FileStream(file_name_on_disk, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite, 4096, FileOptions.DeleteOnClose);
+                    var file_stream = new FileStream(temp_file_path, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite, 4096, FileOptions.DeleteOnClose);
 
                     bool success = false;
 
