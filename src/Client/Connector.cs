@@ -72,7 +72,7 @@ namespace PriraTor.Connectors.Ftp.Client
 		/// </summary>
 		internal static ConnectParameters ParseConnectionSettings(IContext context, ISettings connection_settings)
 		{
-			var parameters = new ConnectParameters()
+			return new ConnectParameters()
 			{
 				Server = connection_settings[SERVER_PROPERTY_ID].Value,
 				Port = connection_settings[PORT_PROPERTY_ID].ValueAsInt32(21),
@@ -82,8 +82,6 @@ namespace PriraTor.Connectors.Ftp.Client
 				ConnectionType = ConnectionTypesConverter.FromName(connection_settings[CONNECTION_TYPE_PROPERTY_ID].Value),
 				ConnectTimeout = connection_settings[CONNECT_TIMEOUT_PROPERTY_ID].ValueAsInt32(30)
 			};
-
-			return parameters;
 		}
 
 
